@@ -1,0 +1,2 @@
+<%@ Control Language="C#" %>
+<asp:DropDownList ID="DropDownList1" runat="server" />
