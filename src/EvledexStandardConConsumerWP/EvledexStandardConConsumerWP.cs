@@ -69,7 +69,7 @@ namespace ConnectTwoWebPart.EvledexStandardConConsumerWP
             // With category 0, the query has no placeholder, so no parameter is added.
             if (selectedCatID != 0)
                 productCommand.Parameters.AddWithValue("@CategoryID", selectedCatID);
-            NorthwindConnection.ConnectionString = "Integrated Security=True;Initial Catalog=Northwind;Data Source=.;User ID=sa;Password=<password>";
+            NorthwindConnection.ConnectionString = "Integrated Security=False;Initial Catalog=Northwind;Data Source=.;User ID=sa;Password=<password>";
             NorthwindConnection.Open();
             NewDataGrid.DataSource = productCommand.ExecuteReader();
             NewDataGrid.DataBind();

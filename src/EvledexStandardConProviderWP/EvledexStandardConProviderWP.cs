@@ -60,7 +60,7 @@ namespace ConnectTwoWebPart.EvledexStandardConProviderWP
             SqlCommand categoryCommand = new SqlCommand("Select CategoryID,CategoryName from categories", NorthwindConnection);
             categoryCommand.CommandType = CommandType.Text;
 
-            NorthwindConnection.ConnectionString = "Integrated Security=True;Initial Catalog=Northwind;Data Source=.;User ID=sa;Password=<password>";
+            NorthwindConnection.ConnectionString = "Integrated Security=False;Initial Catalog=Northwind;Data Source=.;User ID=sa;Password=<password>";
             NorthwindConnection.Open();
             CatList.DataValueField = "CategoryID";
             CatList.DataTextField = "CategoryName";

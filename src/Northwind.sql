@@ -1,0 +1,11 @@
+CREATE TABLE Categories (CategoryID int PRIMARY KEY, CategoryName nvarchar(15) NOT NULL);
+CREATE TABLE Products (ProductID int PRIMARY KEY, ProductName nvarchar(40) NOT NULL, CategoryID int REFERENCES Categories (CategoryID), UnitPrice money);
+INSERT INTO Categories (CategoryID, CategoryName) VALUES (1, 'Beverages');
+INSERT INTO Categories (CategoryID, CategoryName) VALUES (2, 'Condiments');
+INSERT INTO Categories (CategoryID, CategoryName) VALUES (3, 'Confections');
+INSERT INTO Products (ProductID, ProductName, CategoryID, UnitPrice) VALUES (1, 'Chai', 1, 18.00);
+INSERT INTO Products (ProductID, ProductName, CategoryID, UnitPrice) VALUES (2, 'Chang', 1, 19.00);
+INSERT INTO Products (ProductID, ProductName, CategoryID, UnitPrice) VALUES (3, 'Aniseed Syrup', 2, 10.00);
+INSERT INTO Products (ProductID, ProductName, CategoryID, UnitPrice) VALUES (4, 'Chef Anton''s Cajun Seasoning', 2, 22.00);
+INSERT INTO Products (ProductID, ProductName, CategoryID, UnitPrice) VALUES (16, 'Pavlova', 3, 17.45);
+INSERT INTO Products (ProductID, ProductName, CategoryID, UnitPrice) VALUES (19, 'Teatime Chocolate Biscuits', 3, 9.20);
