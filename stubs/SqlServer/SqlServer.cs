@@ -138,6 +138,7 @@ class SqlServer
             }
         }
         lock (database)
+            using (command)
             using (SqliteDataReader rows = command.ExecuteReader())
             {
                 var types = new byte[rows.FieldCount];
@@ -168,14 +169,14 @@ class SqlServer
                     for (int i = 0; i < types.Length; i++)
                     {
                         object value = rows.GetValue(i);
-                        if (types[i] == NVarChar)
+                        if (value is DBNull)
+                            answer.Write(types[i] == NVarChar ? new byte[] { 0xFF, 0xFF } : new byte[] { 0 });
+                        else if (types[i] == NVarChar)
                         {
-                            string text = value is DBNull ? null : Convert.ToString(value);
-                            answer.Write((ushort)(text == null ? 0xFFFF : text.Length * 2));
-                            answer.Write((text ?? "").ToCharArray());
+                            string text = Convert.ToString(value);
+                            answer.Write((short)(text.Length * 2));
+                            answer.Write(text.ToCharArray());
                         }
-                        else if (value is DBNull)
-                            answer.Write((byte)0);
                         else
                         {
                             answer.Write((byte)8);
