@@ -70,12 +70,18 @@ namespace ConnectTwoWebPart.EvledexStandardConConsumerWP
             if (selectedCatID != 0)
                 productCommand.Parameters.AddWithValue("@CategoryID", selectedCatID);
             NorthwindConnection.ConnectionString = "Integrated Security=False;Initial Catalog=Northwind;Data Source=.;User ID=sa;Password=<password>";
-            NorthwindConnection.Open();
-            NewDataGrid.DataSource = productCommand.ExecuteReader();
-            NewDataGrid.DataBind();
-            NorthwindConnection.Close();
-            NorthwindConnection.Dispose();
-            productCommand.Dispose();
+            try
+            {
+                NorthwindConnection.Open();
+                NewDataGrid.DataSource = productCommand.ExecuteReader();
+                NewDataGrid.DataBind();
+            }
+            finally
+            {
+                NorthwindConnection.Close();
+                NorthwindConnection.Dispose();
+                productCommand.Dispose();
+            }
             Controls.Add(userControl);
 
         }

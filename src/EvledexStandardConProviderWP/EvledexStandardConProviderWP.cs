@@ -61,22 +61,26 @@ namespace ConnectTwoWebPart.EvledexStandardConProviderWP
             categoryCommand.CommandType = CommandType.Text;
 
             NorthwindConnection.ConnectionString = "Integrated Security=False;Initial Catalog=Northwind;Data Source=.;User ID=sa;Password=<password>";
-            NorthwindConnection.Open();
-            CatList.DataValueField = "CategoryID";
-            CatList.DataTextField = "CategoryName";
-            // AutoPostBack makes each new selection post back. The SelectedIndexChanged handler
-            // then updates CatListVal before the consumer binds its grid in OnPreRender.
-            CatList.AutoPostBack = true;
-            CatList.DataSource = categoryCommand.ExecuteReader();
-            CatList.DataBind();
-            // The handler is attached after DataBind, so rebinding the list does not count as a
-            // user selection.
-            CatList.SelectedIndexChanged += new EventHandler(CatList_SelectedIndexChanged);
+            try
+            {
+                NorthwindConnection.Open();
+                CatList.DataValueField = "CategoryID";
+                CatList.DataTextField = "CategoryName";
+                // AutoPostBack makes each new selection post back. The SelectedIndexChanged handler
+                // then updates CatListVal before the consumer binds its grid in OnPreRender.
+                CatList.AutoPostBack = true;
+                CatList.DataSource = categoryCommand.ExecuteReader();
+                CatList.DataBind();
+                // The handler is attached after DataBind, so rebinding the list does not count as a
+                // user selection.
+                CatList.SelectedIndexChanged += new EventHandler(CatList_SelectedIndexChanged);
 
-
-            Controls.Add(userControl);
-
-            NorthwindConnection.Close();
+                Controls.Add(userControl);
+            }
+            finally
+            {
+                NorthwindConnection.Close();
+            }
         }
         void CatList_SelectedIndexChanged(object sender, EventArgs e)
         {
