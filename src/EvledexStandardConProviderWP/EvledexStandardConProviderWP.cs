@@ -45,7 +45,7 @@ namespace ConnectTwoWebPart.EvledexStandardConProviderWP
             get
             {
                 PropertyDescriptorCollection pdc = TypeDescriptor.GetProperties(this);
-                return pdc["Web part Connection Provider"];
+                return pdc["CategoryID"];
             }
         }
 
