@@ -44,8 +44,11 @@ check "choosing category $category shows its products and no other" \
 editor='EvledexStandardConConsumerWPConsumer$ctl00$DropDownList1'
 get "?edit=1"
 check "the editor offers Red, Blue, Green and None" [ "$(select_options "$editor" | tr '\n' ' ')" = "Red Blue Green None " ]
+post "Default.aspx?edit=1" "__EVENTTARGET=Provider\$ctl00\$DropDownList1" "Provider\$ctl00\$DropDownList1=$category"
+shown=$(grid_ids)
 post "Default.aspx?edit=1" "Apply=Apply" "$editor=Red"
 check "Apply with Red makes the grid red on that page" [ "$(grid_colour)" = Red ]
+check "Apply keeps the chosen category's products" [ "$(grid_ids)" = "$shown" ]
 get "?edit=1"
 check "the editor opens with the stored colour selected" grep -q '<option selected="selected" value="Red">' "$work/page"
 get ""

@@ -15,8 +15,13 @@ namespace ConnectTwoWebPart.EvledexStandardConProviderWP
     {
         /// <summary>
         /// 0 means no category has been selected yet. The consumer treats 0 as "show all products".
+        /// It is kept in ViewState, so a postback that does not come from the list keeps the choice.
         /// </summary>
-        private int CatListVal = 0;
+        private int CatListVal
+        {
+            get { return ViewState["CatListVal"] == null ? 0 : (int)ViewState["CatListVal"]; }
+            set { ViewState["CatListVal"] = value; }
+        }
         private DropDownList CatList;
         UserControl userControl;
 
