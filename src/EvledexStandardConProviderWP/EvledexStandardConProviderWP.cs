@@ -19,7 +19,7 @@ namespace ConnectTwoWebPart.EvledexStandardConProviderWP
         /// </summary>
         private int CatListVal
         {
-            get { return ViewState["CatListVal"] == null ? 0 : (int)ViewState["CatListVal"]; }
+            get { return (int?)ViewState["CatListVal"] ?? 0; }
             set { ViewState["CatListVal"] = value; }
         }
         private DropDownList CatList;
