@@ -33,8 +33,7 @@ namespace ConnectTwoWebPart.EvledexStandardConConsumerWP
         [ConnectionConsumer("Web Part Consumer")]
         public void GetWPConnectedProviderInterface(IWebPartField connectProvider)
         {
-            FieldCallback cbk = new FieldCallback(ReceiveField);
-            connectProvider.GetFieldValue(cbk);
+            connectProvider.GetFieldValue(new FieldCallback(ReceiveField));
 
         }
         public void ReceiveField(object objField)
